@@ -64,6 +64,7 @@ namespace UploadDicomClient
             skinEngine1 = new Sunisoft.IrisSkin.SkinEngine((System.ComponentModel.Component)this);
             skinEngine1.SkinFile = @Application.StartupPath + "//SteelBlue.ssk";
             this.txtUploadServerAddress.Text = System.Configuration.ConfigurationManager.AppSettings["UploadServerAddress"];
+            this.txtViewUrl.Text = System.Configuration.ConfigurationManager.AppSettings["ViewUrl"];
             // With isXG "0" in the config, the chooser panel is hidden at once, so isXG stays "0"
             // and every upload is a normal consultation. Otherwise the panel fills the form until
             // one of its buttons is pressed.
@@ -447,6 +448,7 @@ namespace UploadDicomClient
                 string sopInstanceUid = string.Empty;
                 SetItemVisible(false);
                 postJson = this.DraveFenUploadQuery(this.telemedicineId, this.accessToken);
+                PostPTCService(ConfigurationManager.AppSettings["PTCServiceAddress"], postJson, "query");
                 foreach (var fileInfo in fileInfos)
                 {
                     //文件名称是去掉后缀
