@@ -9,7 +9,7 @@ namespace Tests
 {
     /// <summary>
     /// UploadDicomClientInstaller as the InstallUtil stand-in drives it. Mono keeps
-    /// HKEY_CLASSES_ROOT in files (~/.mono/registry, or /etc/mono/registry for root).
+    /// HKEY_CLASSES_ROOT in files under MONO_REGISTRY_PATH, a temporary folder in tests/run.
     /// </summary>
     public class InstallerTests
     {
