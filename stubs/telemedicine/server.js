@@ -82,13 +82,12 @@ function ptcService(text) {
   const body = request.body || {};
   if (!header.accessToken) return ptcReply('1', '认证失败', 'accessToken is empty');
   if (!body.telemedicineId) return ptcReply('1', '参数错误', 'telemedicineId is empty');
-  const kept = records[body.telemedicineId] || (records[body.telemedicineId] = []);
   switch (request.action) {
     case 'DraveFenUploadAdd':
-      kept.push(body);
+      (records[body.telemedicineId] || (records[body.telemedicineId] = [])).push(body);
       return ptcReply('0', '成功', '');
     case 'DraveFenUploadQuery':
-      return ptcReply('0', '成功', '', kept);
+      return ptcReply('0', '成功', '', records[body.telemedicineId] || []);
     default:
       return ptcReply('1', '参数错误', 'unknown action: ' + request.action);
   }
