@@ -69,9 +69,30 @@ namespace Tests
         }
 
         [Fact]
-        public void AppUpdate_offers_no_update_when_the_versions_match()
+        public void AppUpdate_offers_no_update_when_the_client_is_current_or_newer()
         {
             Assert.Equal("2", FileHandler.AppUpdate());
+
+            // A version file that ends with a newline, or that holds an older version.
+            FieldInfo urlVersion = typeof(FileHandler).GetField("urlVersion", BindingFlags.Static | BindingFlags.NonPublic);
+            object served = urlVersion.GetValue(null);
+            string file = Path.Combine(NewDir(), "version.txt");
+            urlVersion.SetValue(null, new Uri(file).AbsoluteUri);
+            try
+            {
+                using (new MessageBoxCloser())
+                {
+                    foreach (string text in new[] { "1.0.0.0\n", "0.9.0.0" })
+                    {
+                        File.WriteAllText(file, text);
+                        Assert.Equal("2", FileHandler.AppUpdate());
+                    }
+                }
+            }
+            finally
+            {
+                urlVersion.SetValue(null, served);
+            }
         }
 
         [Fact]

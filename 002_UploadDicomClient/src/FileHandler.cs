@@ -48,8 +48,9 @@ namespace UploadDicomClient
             try
             {
                 byte[] pageData = webClientNeedUpdate.DownloadData(url);
-                // Non-ASCII bytes decode as '?', so the file should hold plain ASCII.
-                version = Encoding.ASCII.GetString(pageData);
+                // Non-ASCII bytes decode as '?', so the file should hold plain ASCII. Surrounding
+                // whitespace, such as a trailing newline, is dropped.
+                version = Encoding.ASCII.GetString(pageData).Trim();
             }
             catch (Exception)
             {
@@ -75,10 +76,10 @@ namespace UploadDicomClient
             {
                 return resultUpdate;
             }
-            // Plain string inequality, not a version ordering: any difference, including a
-            // trailing newline in the downloaded text or an older server version, prompts an
-            // update.
-            if (version != ReadAppVersion())
+            // Where both parse as versions, only a newer server version prompts an update.
+            // Otherwise any difference does.
+            if (Version.TryParse(version, out Version serverVersion) && Version.TryParse(ReadAppVersion(), out Version appVersion)
+                ? serverVersion > appVersion : version != ReadAppVersion())
             {
                 MessageBox.Show("上传客户端有新版本，请更新！", "提示");
                 // Process.Start hands the address to the shell's default handler.

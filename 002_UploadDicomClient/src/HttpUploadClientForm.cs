@@ -700,6 +700,7 @@ namespace UploadDicomClient
                 // GetResponse also throws for HTTP error statuses, so those end here too and
                 // return "1".
                 response = e.Response as HttpWebResponse;
+                response?.Close();
 
                 MessageBox.Show(e.Message);
                 return "1";
