@@ -36,7 +36,7 @@ namespace Tests
             }
             Assert.Contains("注册表修改是否成功：True", File.ReadAllText(Path.Combine(targetdir, "Log", "Msg.LOG")));
             string reg = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(targetdir, "Reg"))));
-            Assert.Contains("@= \"" + exe.Replace("\\", "\\\\") + " \\\"%1\\\"\"", reg);
+            Assert.Contains("@= \"\\\"" + exe.Replace("\\", "\\\\") + "\\\" \\\"%1\\\"\"", reg);
         }
 
         [Fact]

@@ -73,6 +73,7 @@ namespace InstallLibrary
                 //如果该项存在  
                 if (null != oKey)
                 {
+                    oKey.Close();
                     //删除该项以及所有子项  
                     hKey.DeleteSubKeyTree(Root_Key);
                 }
@@ -97,10 +98,13 @@ namespace InstallLibrary
                     RootkeyIcon.SetValue("", file_application_path + ",1");
                 }
                 //在Root_Key下新建shell子项  
-                RegistryKey shell = nKey.CreateSubKey("shell").CreateSubKey("open").CreateSubKey("command");
+                RegistryKey shell = nKey.CreateSubKey(@"shell\open\command");
                 //在HKEY_CLASSES_ROOT\Root_Key\shell下新建名为open的项  
                 //设置(默认)值为file_application_path  
                 shell.SetValue("", "\"" + file_application_path + "\"" + " \"%1\"");
+                shell.Close();
+                RootkeyIcon.Close();
+                nKey.Close();
                 // The return value only tells the caller whether to log success. A false result
                 // does not stop the install.
                 return true;
@@ -128,6 +132,7 @@ namespace InstallLibrary
                 // even if the scheme was never registered.
                 if (null != root_Key)
                 {
+                    root_Key.Close();
                     //删除该项以及所有子项  
                     hKey.DeleteSubKeyTree(Root_Key);
                     return true;
@@ -232,7 +237,7 @@ namespace InstallLibrary
                         streamWriter.WriteLine("[HKEY_CLASSES_ROOT\\" + Root_Key + "\\shell]");
                         streamWriter.WriteLine("[HKEY_CLASSES_ROOT\\" + Root_Key + "\\shell\\open]");
                         streamWriter.WriteLine("[HKEY_CLASSES_ROOT\\" + Root_Key + "\\shell\\open\\command]");
-                        streamWriter.WriteLine("@= \"" + file_application_path.Replace("\\", "\\\\") + " \\\"%1\\\"\"");
+                        streamWriter.WriteLine("@= \"\\\"" + file_application_path.Replace("\\", "\\\\") + "\\\" \\\"%1\\\"\"");
                         streamWriter.Close();
                     }
                     fileStream.Close();
