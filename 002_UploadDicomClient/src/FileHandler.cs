@@ -78,8 +78,9 @@ namespace UploadDicomClient
             }
             // Where both parse as versions, only a newer server version prompts an update.
             // Otherwise any difference does.
-            if (Version.TryParse(version, out Version serverVersion) && Version.TryParse(ReadAppVersion(), out Version appVersion)
-                ? serverVersion > appVersion : version != ReadAppVersion())
+            string appVersionText = ReadAppVersion();
+            if (Version.TryParse(version, out Version serverVersion) && Version.TryParse(appVersionText, out Version appVersion)
+                ? serverVersion > appVersion : version != appVersionText)
             {
                 MessageBox.Show("上传客户端有新版本，请更新！", "提示");
                 // Process.Start hands the address to the shell's default handler.
