@@ -7,7 +7,6 @@ using System.IO;
 using System.Net;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -61,10 +60,10 @@ namespace UploadDicomClient
         public HttpUploadClientForm(string ParaStr)
         {
             InitializeComponent();
-            skinEngine1 = new Sunisoft.IrisSkin.SkinEngine((System.ComponentModel.Component)this);
-            skinEngine1.SkinFile = @Application.StartupPath + "//SteelBlue.ssk";
-            this.txtUploadServerAddress.Text = System.Configuration.ConfigurationManager.AppSettings["UploadServerAddress"];
-            this.txtViewUrl.Text = System.Configuration.ConfigurationManager.AppSettings["ViewUrl"];
+            skinEngine1 = new Sunisoft.IrisSkin.SkinEngine(this);
+            skinEngine1.SkinFile = Application.StartupPath + "//SteelBlue.ssk";
+            this.txtUploadServerAddress.Text = ConfigurationManager.AppSettings["UploadServerAddress"];
+            this.txtViewUrl.Text = ConfigurationManager.AppSettings["ViewUrl"];
             // With isXG "0" in the config, the chooser panel is hidden at once, so isXG stays "0"
             // and every upload is a normal consultation. Otherwise the panel fills the form until
             // one of its buttons is pressed.
@@ -92,9 +91,8 @@ namespace UploadDicomClient
             try
             {
                 WebClient wclient = new WebClient();
-                byte[] responseByte = wclient.UploadFile(txtUploadServerAddress.Text.ToString(), fileName);
-                string res = System.Text.Encoding.UTF8.GetString(responseByte);
-                return res;
+                byte[] responseByte = wclient.UploadFile(txtUploadServerAddress.Text, fileName);
+                return Encoding.UTF8.GetString(responseByte);
 
             }
             catch (Exception e)
@@ -123,12 +121,12 @@ namespace UploadDicomClient
                     string boundary = string.Format("----{0}", DateTime.Now.Ticks.ToString("x"));
                     // This opening delimiter is also written after each form field. With boundary
                     // "----1f" it is "------1f\r\n", and the closing one is "\r\n------1f--\r\n".
-                    string endBoundaryStr = string.Format("--{0}\r\n", boundary);
-                    string formItem = string.Format("\r\n--{0}--\r\n", boundary);
+                    string beginBoundaryStr = string.Format("--{0}\r\n", boundary);
+                    string endBoundaryStr = string.Format("\r\n--{0}--\r\n", boundary);
                     //将前置片段写入流中
-                    byte[] endBoundary = parameter.Encoding.GetBytes(endBoundaryStr);
-                    byte[] formBoundaryBytes = parameter.Encoding.GetBytes(formItem);
-                    postMemStream.Write(endBoundary, 0, endBoundary.Length);
+                    byte[] beginBoundaryBytes = parameter.Encoding.GetBytes(beginBoundaryStr);
+                    byte[] endBoundaryBytes = parameter.Encoding.GetBytes(endBoundaryStr);
+                    postMemStream.Write(beginBoundaryBytes, 0, beginBoundaryBytes.Length);
 
                     //传入的POST的from值
                     if (parameter.PostParameters != null && parameter.PostParameters.Count > 0)
@@ -136,7 +134,7 @@ namespace UploadDicomClient
                         foreach (KeyValuePair<string, string> postedPara in parameter.PostParameters)
                         {
 
-                            string itemHeader = string.Format("Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n{2}", postedPara.Key, postedPara.Value, endBoundaryStr);
+                            string itemHeader = string.Format("Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n{2}", postedPara.Key, postedPara.Value, beginBoundaryStr);
                             byte[] itemHeaderBytes = parameter.Encoding.GetBytes(itemHeader);
                             postMemStream.Write(itemHeaderBytes, 0, itemHeaderBytes.Length);
                         }
@@ -150,20 +148,13 @@ namespace UploadDicomClient
                     //获取文件，并以流的形式循环写入内存，准备HttpWebRequest请求使用
                     byte[] buffer = new byte[1024 * 4];
                     int bytesRead = parameter.UploadStream.Read(buffer, 0, buffer.Length);
-                    DateTime lastTime = DateTime.Now;
-                    long sendedSize = 0;
-                    var totalSize = parameter.UploadStream.Length;
                     //循环写入目标object
                     while (bytesRead > 0)
                     {
                         postMemStream.Write(buffer, 0, bytesRead);
-                        sendedSize 
-                            += bytesRead;
-
-                        
                         bytesRead = parameter.UploadStream.Read(buffer, 0, buffer.Length);
                     }
-                    postMemStream.Write(formBoundaryBytes, 0, formBoundaryBytes.Length);
+                    postMemStream.Write(endBoundaryBytes, 0, endBoundaryBytes.Length);
                     var data = postMemStream.ToArray();
                     //创建使用流里面的数据作为消息体的请求对象
                     HttpWebRequest webRequest = WebRequest.Create(new Uri(parameter.Url, UriKind.RelativeOrAbsolute)) as HttpWebRequest;
@@ -288,13 +279,13 @@ namespace UploadDicomClient
                             return;
                         // Any of the keys below may be absent. The matching value then stays an
                         // empty string and is still sent with the registration.
-                        if (Newtonsoft.Json.Linq.JObject.Parse(fileUploadResult) != null)
-                            if (Newtonsoft.Json.Linq.JObject.Parse(fileUploadResult).ContainsKey("Result"))
-                                if (Newtonsoft.Json.Linq.JObject.Parse(fileUploadResult)["Result"] != null)
+                        if (JObject.Parse(fileUploadResult) != null)
+                            if (JObject.Parse(fileUploadResult).ContainsKey("Result"))
+                                if (JObject.Parse(fileUploadResult)["Result"] != null)
                                 {
                                     // Result must be a JSON object. Any other type throws and is
                                     // reported by the outer catch.
-                                    Newtonsoft.Json.Linq.JObject resultJson = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(fileUploadResult)["Result"];
+                                    JObject resultJson = (JObject)JObject.Parse(fileUploadResult)["Result"];
                                     if (resultJson != null)
                                     {
                                         if (resultJson.ContainsKey("studyUid"))
@@ -334,8 +325,8 @@ namespace UploadDicomClient
                         // Only "1" counts as failure here. PostPTCService returns "1" on transport
                         // errors and otherwise the header's resultCode. It returns an empty string
                         // when the reply has no header, and the row is then still marked done.
-                        string postServiceResutl = PostPTCService(System.Configuration.ConfigurationManager.AppSettings["PTCServiceAddress"], postJson, "add");
-                        if (postServiceResutl == "1")//接口报错
+                        string postServiceResult = PostPTCService(ConfigurationManager.AppSettings["PTCServiceAddress"], postJson, "add");
+                        if (postServiceResult == "1")//接口报错
                         {
                             return;
                         }
@@ -379,38 +370,38 @@ namespace UploadDicomClient
             // chbIsWebClient starts checked and hidden and nothing here changes it, so
             // WebClientExecute is the path taken. Execute is reached only when that box is
             // cleared.
-            string responcestr = string.Empty;
+            string responseStr = string.Empty;
             //是否选择了WebClient方式
             if (chbIsWebClient.Checked)
             {
-                responcestr = WebClientExecute(fileName);
+                responseStr = WebClientExecute(fileName);
             }
             else
             {
                 // The file stays open until Execute returns, since Execute reads the whole stream
                 // into the request body.
-                using (System.IO.FileStream IFS = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     IDictionary<string, string> parameters = new Dictionary<string, string>();
-                    UploadParameterType parameterType1 = new UploadParameterType { Url = txtUploadServerAddress.Text.ToString(), UploadStream = IFS, FileNameValue = Path.GetFileName(fileName), PostParameters = parameters };
-                    responcestr = Execute(parameterType1);
+                    UploadParameterType parameter = new UploadParameterType { Url = txtUploadServerAddress.Text, UploadStream = fileStream, FileNameValue = Path.GetFileName(fileName), PostParameters = parameters };
+                    responseStr = Execute(parameter);
 
                 }
             }
-            return responcestr;
+            return responseStr;
         }
         //选择文件按钮响应事件
         private void BtSelectFiles_Click(object sender, EventArgs e)
         {
-            string Path1 = "";
+            string selectedPath = "";
             FolderBrowserDialog folderDialog = new FolderBrowserDialog();
             //文件选择对话框的描述
             folderDialog.Description = "请选择一个文件夹";
             //文件夹对话框是不是包含新建文件夹
             folderDialog.ShowNewFolderButton = false;
-            if (Path1 != "")
+            if (selectedPath != "")
             {
-                folderDialog.SelectedPath = Path1;
+                folderDialog.SelectedPath = selectedPath;
             }
             //当用户点击确定的时候
             if (folderDialog.ShowDialog() == DialogResult.OK)
@@ -423,7 +414,7 @@ namespace UploadDicomClient
                 }
                 else
                 {
-                    Path1 = folderDialog.SelectedPath;
+                    selectedPath = folderDialog.SelectedPath;
                     //开始调用文件夹下文件
                     this.uploadQueryResult = string.Empty;
                     GetAllFiles(folderDialog.SelectedPath);
@@ -439,12 +430,10 @@ namespace UploadDicomClient
         {
             try
             {
-                List<string> listFiles = new List<string>();
                 DirectoryInfo dirInfo = new DirectoryInfo(paraDir);
                 FileInfo[] fileInfos = dirInfo.GetFiles();
                 DirectoryInfo[] dirInfos = dirInfo.GetDirectories();
                 string postJson = string.Empty;
-                string fileUploadResult = string.Empty;
                 string sopInstanceUid = string.Empty;
                 SetItemVisible(false);
                 postJson = this.DraveFenUploadQuery(this.telemedicineId, this.accessToken);
@@ -527,7 +516,7 @@ namespace UploadDicomClient
                 if (this.fileGV.Rows[this.fileGV.CurrentRow.Index].Cells["studyUid"].Value == null) return;
                 string studyUid = this.fileGV.Rows[this.fileGV.CurrentRow.Index].Cells["studyUid"].Value.ToString();
                 // The study UID is escaped because it goes into the query string.
-                System.Diagnostics.Process.Start(txtViewUrl.Text.ToString() + "/Garmedor/Viewer/Index?%20sessionId=renvora&UserRefid=renvora&screenid=2&StudyUID=" + Uri.EscapeDataString(studyUid) + "&mode=2&UserID=renvora&sysCode=121");
+                Process.Start(txtViewUrl.Text + "/Garmedor/Viewer/Index?%20sessionId=renvora&UserRefid=renvora&screenid=2&StudyUID=" + Uri.EscapeDataString(studyUid) + "&mode=2&UserID=renvora&sysCode=121");
 
             }
             catch (Exception ex)
@@ -551,7 +540,6 @@ namespace UploadDicomClient
                 fs.Read(head, 0, head.Length);
                 int b1 = head[0] & 0xff;
                 int b2 = head[1] & 0xff;
-                int b3 = head[2] & 0xff;
                 int b4 = head[3] & 0xff;
                 //第129个字节至第132个字节表示magic word，它的值为44h，49h，43h，4dh（DICM），
                 if ((head[128] == 0x44) && (head[129] == 0x49) && (head[130] == 0x43) && (head[131] == 0x4d))
@@ -663,16 +651,13 @@ namespace UploadDicomClient
         public string PostPTCService(string Url, string jsonParas, string strAction)
         {
 
-            string Url1 = Url;
-
             #region **** 接口返回标志位
             string strReturn = string.Empty;
             #endregion
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url1);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url);
             request.Method = "POST";
             request.ContentType = "application/json";
-            string body = jsonParas;
-            byte[] buffer = Encoding.UTF8.GetBytes(body);
+            byte[] buffer = Encoding.UTF8.GetBytes(jsonParas);
             request.ContentLength = buffer.Length;
             Stream requestStream = null;
             try
@@ -681,7 +666,6 @@ namespace UploadDicomClient
             }
             catch (Exception ex)
             {
-                requestStream = null;
                 MessageBox.Show(ex.Message);
                 // Returns "1" when the request stream cannot be opened, and callers treat "1" as
                 // failure.
@@ -717,11 +701,11 @@ namespace UploadDicomClient
             }
             resSR.Close();
             // A reply that is not a JSON object throws here, and the caller's catch handles it.
-            if (Newtonsoft.Json.Linq.JObject.Parse(strResult) != null)
-                if (Newtonsoft.Json.Linq.JObject.Parse(strResult).ContainsKey("header"))
-                    if (Newtonsoft.Json.Linq.JObject.Parse(strResult)["header"] != null)
+            if (JObject.Parse(strResult) != null)
+                if (JObject.Parse(strResult).ContainsKey("header"))
+                    if (JObject.Parse(strResult)["header"] != null)
                     {
-                        Newtonsoft.Json.Linq.JObject headJson = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(strResult)["header"];
+                        JObject headJson = (JObject)JObject.Parse(strResult)["header"];
                         //处理后台反馈结果
                         if (headJson["resultCode"].ToString() == "1")
                         {
@@ -741,12 +725,12 @@ namespace UploadDicomClient
         /// <param name="e"></param>
         private void FileGV_RowPrePaint(object sender, DataGridViewRowPrePaintEventArgs e)
         {
-            DataGridViewRow data = this.fileGV.Rows[e.RowIndex];
+            DataGridViewRow row = this.fileGV.Rows[e.RowIndex];
             try {
-                if (data.Cells["fileUploadState"].Value != null)
+                if (row.Cells["fileUploadState"].Value != null)
                 {
                     // Must match the text set in BtUpload_Click when a row finishes.
-                    if (data.Cells["fileUploadState"].Value.ToString() == "上传完成")
+                    if (row.Cells["fileUploadState"].Value.ToString() == "上传完成")
                     {
                         fileGV.Rows[e.RowIndex].DefaultCellStyle.BackColor = Color.LightGreen;
                     }
