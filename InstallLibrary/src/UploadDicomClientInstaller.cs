@@ -42,8 +42,8 @@ namespace InstallLibrary
             Msg("注册表信息添加开始：");
             Msg("文件路径：" + Path.Combine(targetdirPath, "UploadDicomClient.exe"));
             // An empty icon argument makes RegeditAdd use the executable's own icon.
-            bool v = RegeditAdd("UploadDicomClient", Path.Combine(targetdirPath, "UploadDicomClient.exe"), "");
-            Msg("注册表修改是否成功：" + v.ToString());
+            bool added = RegeditAdd("UploadDicomClient", Path.Combine(targetdirPath, "UploadDicomClient.exe"), "");
+            Msg("注册表修改是否成功：" + added.ToString());
             // The .reg copy is written after the registry change, so the script is still saved
             // even when RegeditAdd fails.
             Reg("UploadDicomClient", Path.Combine(targetdirPath, "UploadDicomClient.exe"));
@@ -56,8 +56,8 @@ namespace InstallLibrary
         private void UploadDicomClientInstaller_AfterUninstall(object sender, InstallEventArgs e)
         {
             Msg("注册表信息删除开始：");
-            bool v = RegeditDelete("UploadDicomClient");
-            Msg("注册表信息删除：" + v.ToString());
+            bool deleted = RegeditDelete("UploadDicomClient");
+            Msg("注册表信息删除：" + deleted.ToString());
         }
 
 
@@ -98,11 +98,11 @@ namespace InstallLibrary
                     RootkeyIcon.SetValue("", file_application_path + ",1");
                 }
                 //在Root_Key下新建shell子项  
-                RegistryKey shell = nKey.CreateSubKey(@"shell\open\command");
+                RegistryKey commandKey = nKey.CreateSubKey(@"shell\open\command");
                 //在HKEY_CLASSES_ROOT\Root_Key\shell下新建名为open的项  
                 //设置(默认)值为file_application_path  
-                shell.SetValue("", "\"" + file_application_path + "\"" + " \"%1\"");
-                shell.Close();
+                commandKey.SetValue("", "\"" + file_application_path + "\"" + " \"%1\"");
+                commandKey.Close();
                 RootkeyIcon.Close();
                 nKey.Close();
                 // The return value only tells the caller whether to log success. A false result
@@ -111,7 +111,7 @@ namespace InstallLibrary
             }
             catch (Exception ex)
             {
-                Msg(ex.Message.ToString());
+                Msg(ex.Message);
                 return false;
             }
             finally
@@ -145,7 +145,7 @@ namespace InstallLibrary
             }
             catch (Exception ex)
             {
-                Msg(ex.Message.ToString());
+                Msg(ex.Message);
                 return false;
             }
             finally
@@ -211,12 +211,12 @@ namespace InstallLibrary
             if (string.IsNullOrEmpty(logPath)) { return; }
             try
             {
-                string logDirPath = Path.Combine(logPath, "Reg");
-                if (!Directory.Exists(logDirPath))
+                string regDirPath = Path.Combine(logPath, "Reg");
+                if (!Directory.Exists(regDirPath))
                 {
-                    Directory.CreateDirectory(logDirPath);
+                    Directory.CreateDirectory(regDirPath);
                 }
-                string filePath = Path.Combine(logDirPath, "UploadDicomClient.reg");
+                string filePath = Path.Combine(regDirPath, "UploadDicomClient.reg");
                 // The old script is deleted first, so opening in Append mode still leaves exactly
                 // one script per install.
                 if (File.Exists(filePath))
