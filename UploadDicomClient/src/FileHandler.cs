@@ -22,8 +22,8 @@ namespace UploadDicomClient
             string version = "";
             try
             {
-                FileVersionInfo _info = FileVersionInfo.GetVersionInfo(_directory + "UploadDicomClient.exe");
-                version = _info.FileVersion;
+                FileVersionInfo info = FileVersionInfo.GetVersionInfo(_directory + "UploadDicomClient.exe");
+                version = info.FileVersion;
             }
             catch (Exception)
             {
@@ -84,7 +84,7 @@ namespace UploadDicomClient
             {
                 MessageBox.Show("上传客户端有新版本，请更新！", "提示");
                 // Process.Start hands the address to the shell's default handler.
-                System.Diagnostics.Process.Start(urlApp);//传下载地址
+                Process.Start(urlApp);//传下载地址
                 resultUpdate = "1";
 
             }
